@@ -16,8 +16,6 @@ using Acro = UglyToad.PdfPig.AcroForms;
 
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.xmp;
-using iTextSharp.xmp.impl.xpath;
 using System.Drawing;
 using System.Diagnostics;
 using System.Linq;
@@ -597,7 +595,7 @@ namespace VALVAREX
                         return false;
                     }
 
-                    var url = "https://erechnung.example";
+                    var url = Environment.GetEnvironmentVariable("ERECHNUNG_URL") ?? "https://erechnung.example";
                     if (validate)
                     {
                         url += "?action=validate";
@@ -764,7 +762,7 @@ namespace VALVAREX
                         "text/xml",
                         null);
 
-                    fs.Put(PdfName.AFRELATIONSHIP, new PdfName("Data"));
+                    fs.Put(new PdfName("AFRelationship"), new PdfName("Data"));
                     writer.AddFileAttachment(System.IO.Path.GetFileName(attachmentPath), fs);
 
                     PdfArray afArray = new PdfArray();
@@ -1409,7 +1407,10 @@ namespace VALVAREX
                 // Überprüfen, ob das Dokument Formularfelder enthält
                 if (pdfDocument.TryGetForm(out Acro.AcroForm acroForm))
                 {
-                    GetFields(acroForm.Fields[0]);
+                    foreach (var field in acroForm.Fields)
+                    {
+                        GetFields(field);
+                    }
 
                 }
                 else
@@ -1432,7 +1433,7 @@ namespace VALVAREX
             }
 
             var children = Acro.AcroFormExtensions.GetFields(fieldBase);
-            foreach(var child in children)
+            foreach(var child in children.Where(c => c != fieldBase))
             {
                 GetFields(child);
             }
@@ -1548,7 +1549,7 @@ namespace VALVAREX
                         overContent.SetFontAndSize(baseFont, 60);
 
                         // Schriftart- und Füllfarbe
-                        overContent.SetColorFill(BaseColor.LIGHT_GRAY);
+                        overContent.SetColorFill(BaseColor.LightGray);
 
                         // Winkel der Schrift (in Grad)
                         float angle = 45; // angle of the diagonal watermark
@@ -1712,11 +1713,11 @@ namespace VALVAREX
                             // Creates a new outline list. 
                             int count = bookmarkTitles.Count;
 
-                            List<Dictionary<string, Object>> outlinesList = new List<Dictionary<string, Object>>(count / 2 + 1);
+                            List<System.util.INullValueDictionary<string, Object>> outlinesList = new List<System.util.INullValueDictionary<string, Object>>(count / 2 + 1);
 
                             for (int i = 0; i < count; i += 2)
                             {
-                                var outline = new Dictionary<string, Object>
+                                var outline = new System.util.NullValueDictionary<string, Object>
                                 {
                                     { "Title", bookmarkTitles[i] },
                                     { "Action", "GoTo" },
