@@ -161,7 +161,8 @@ namespace VALVAREX
                         }
 
                         Document document = new Document(size, 0, 0, 0, 0);
-                        PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(dest, FileMode.Create));
+                        FileStream pdfStream = new FileStream(dest, FileMode.Create);
+                        PdfWriter writer = PdfWriter.GetInstance(document, pdfStream);
                         if (writer == null)
                         {
                             return false;
@@ -178,6 +179,7 @@ namespace VALVAREX
                         document.Add(image);
                         document.Close();
                         writer.Close();
+                        pdfStream.Close();
                     }
                     else if (append)
                     {
@@ -1012,7 +1014,8 @@ namespace VALVAREX
             {
                 output = pdfSource.ToLower().Replace(".pdf", ".filled.pdf");
             }
-            PdfStamper pdfStamper = new PdfStamper(pdfReader, new FileStream(output, FileMode.Create));
+            FileStream outputStream = new FileStream(output, FileMode.Create);
+            PdfStamper pdfStamper = new PdfStamper(pdfReader, outputStream);
 
             AcroFields fields = pdfStamper.AcroFields;
 
@@ -1023,6 +1026,7 @@ namespace VALVAREX
 
             pdfStamper.FormFlattening = false;
             pdfStamper.Close();
+            outputStream.Close();
         }
 
         public static void RotatePDF(string pdfSource, string pdfOutput, int rotationAngle)
