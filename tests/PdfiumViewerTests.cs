@@ -105,6 +105,24 @@ namespace VALVAREX.Tests
         }
 
         [Fact]
+        public void Viewer_AdobeControlShowsInAForm()
+        {
+            using (var form = new Form())
+            {
+                var pdf = new VALVAREXClass();
+                pdf.CreatePDFControl(true);
+                form.Controls.Add(pdf.GetPDFControl());
+                form.Show();
+                pdf.LoadPDFDocument(Make("a.pdf", "A1"));
+                Assert.True(pdf.IsAdobePDFControl);
+                Assert.Equal(1, pdf.GetPageCount());
+
+                pdf.Destroy();
+                Assert.Null(pdf.GetPDFControl());
+            }
+        }
+
+        [Fact]
         public void Viewer_ZoomsRotatesTurnsPages()
         {
             using (var form = new Form { Width = 400, Height = 300 })
