@@ -83,15 +83,26 @@ namespace VALVAREX
 
         public static void CombineMultiplePDFs(List<string> fileNames, string outFile, string userPassword, string ownerPassword)
         {
-            foreach (var fileName in fileNames)
+            // decrypt copies, so that the source files keep their passwords
+            var decryptedFiles = new List<string>();
+            try
             {
-                DoDecrypt(fileName, ownerPassword, userPassword);
+                foreach (var fileName in fileNames)
+                {
+                    decryptedFiles.Add(Path.GetTempFileName());
+                    File.Copy(fileName, decryptedFiles.Last(), true);
+                    DoDecrypt(decryptedFiles.Last(), ownerPassword, userPassword);
+                }
+
+                var fileBytes = UPDF.Writer.PdfMerger.Merge(decryptedFiles.ToArray());
+
+
+                File.WriteAllBytes(outFile, fileBytes);
             }
-
-            var fileBytes = UPDF.Writer.PdfMerger.Merge(fileNames.ToArray());
-
-
-            File.WriteAllBytes(outFile, fileBytes);
+            finally
+            {
+                decryptedFiles.ForEach(File.Delete);
+            }
 
             DoEncrypt(outFile, ownerPassword, userPassword);
         }
@@ -141,6 +152,7 @@ namespace VALVAREX
             try
             {
                 string tempOut = null;
+                FileStream pdfStream = null;
                 bool bPDFandAttach = Path.GetExtension(pathFile).Equals(".PDF", StringComparison.CurrentCultureIgnoreCase);
                 iTextSharp.text.Rectangle size = null;
 
@@ -161,14 +173,14 @@ namespace VALVAREX
                         }
 
                         Document document = new Document(size, 0, 0, 0, 0);
-                        FileStream pdfStream = new FileStream(dest, FileMode.Create);
+                        pdfStream = new FileStream(dest, FileMode.Create);
                         PdfWriter writer = PdfWriter.GetInstance(document, pdfStream);
                         if (writer == null)
                         {
                             return false;
                         }
 
-                        if (!string.IsNullOrEmpty(userPassword) || !string.IsNullOrEmpty(ownerPassword))
+                        if (!append && (!string.IsNullOrEmpty(userPassword) || !string.IsNullOrEmpty(ownerPassword)))
                         {
                             writer.SetEncryption(PdfWriter.ENCRYPTION_AES_128, userPassword, ownerPassword, iTextSharp.text.pdf.PdfWriter.ALLOW_PRINTING
                                     | iTextSharp.text.pdf.PdfWriter.ALLOW_SCREENREADERS);
@@ -227,6 +239,7 @@ namespace VALVAREX
                 }
                 finally
                 {
+                    pdfStream?.Close();
                     if (append && !bPDFandAttach && !string.IsNullOrEmpty(tempOut))
                     {
                         File.Delete(tempOut);
@@ -441,13 +454,13 @@ namespace VALVAREX
                 // Get the document element
                 XmlElement root = xmlDocument.DocumentElement;
 
-                if (root.Name == "rsm:CrossIndustryDocument")
+                if (root.LocalName == "CrossIndustryDocument")
                 {
                     art = "CrossIndustryDocument";
                     return true;
                 }
 
-                if (root.Name == "rsm:CrossIndustryInvoice")
+                if (root.LocalName == "CrossIndustryInvoice")
                 {
                     art = "CrossIndustryInvoice";
                     return true;
@@ -684,8 +697,9 @@ namespace VALVAREX
                     using (Process proc = new Process { StartInfo = gswinStartInfo })
                     {
                         proc.Start();
+                        var errorOutput = proc.StandardError.ReadToEndAsync();
                         proc.StandardOutput.ReadToEnd();
-                        proc.StandardError.ReadToEnd();
+                        errorOutput.Wait();
                         proc.WaitForExit();
                         if (AddMetaData(pathPDFFileOut, fileOut))
                         {
@@ -772,6 +786,7 @@ namespace VALVAREX
                     writer.ExtraCatalog.Put(new PdfName("AF"), afArray);
 
                     document.Close();
+                    reader.Close();
                 }
             }
 
@@ -1027,6 +1042,7 @@ namespace VALVAREX
             pdfStamper.FormFlattening = false;
             pdfStamper.Close();
             outputStream.Close();
+            pdfReader.Close();
         }
 
         public static void RotatePDF(string pdfSource, string pdfOutput, int rotationAngle)
@@ -1064,7 +1080,7 @@ namespace VALVAREX
                 return;
             }
 
-            PdfDocument doc = PdfDocument.Load(pdf, passwordPDF);
+            using (PdfDocument doc = PdfDocument.Load(pdf, passwordPDF))
             using (PrintDialog dlg = new PrintDialog())
             {
                 using (System.Drawing.Printing.PrintDocument pd = doc.CreatePrintDocument(PdfPrintMode.CutMargin))
@@ -1141,6 +1157,7 @@ namespace VALVAREX
                         if (chromiumPDF.Document != null)
                         {
                             chromiumPDF.Document.Dispose();
+                            chromiumPDF.Document = null;
                         }
 
                         while (true)
@@ -1175,6 +1192,7 @@ namespace VALVAREX
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
             }
         }
@@ -1406,7 +1424,7 @@ namespace VALVAREX
 
         public static void GetPDFFieldValues(string pdf, string password)
         {
-            using (UPDF.PdfDocument pdfDocument = UPDF.PdfDocument.Open(pdf, null))
+            using (UPDF.PdfDocument pdfDocument = UPDF.PdfDocument.Open(pdf, new UPDF.ParsingOptions { Password = password }))
             {
                 // Überprüfen, ob das Dokument Formularfelder enthält
                 if (pdfDocument.TryGetForm(out Acro.AcroForm acroForm))
@@ -1647,12 +1665,12 @@ namespace VALVAREX
             }
         }
 
-        public static bool PDF2JPG(string pdfFileIn, string jpgFileOutPrefix, [Optional] int iPageOnlyIndex)
+        public static bool PDF2JPG(string pdfFileIn, string jpgFileOutPrefix, [Optional, DefaultParameterValue(-1)] int iPageOnlyIndex)
         {
             return PDF2Image(pdfFileIn, jpgFileOutPrefix, "jpg", iPageOnlyIndex);
         }
 
-        public static bool PDF2PNG(string pdfFileIn, string pngFileOutPrefix, [Optional] int iPageOnlyIndex)
+        public static bool PDF2PNG(string pdfFileIn, string pngFileOutPrefix, [Optional, DefaultParameterValue(-1)] int iPageOnlyIndex)
         {
             return PDF2Image(pdfFileIn, pngFileOutPrefix, "png", iPageOnlyIndex);
         }
@@ -1742,7 +1760,10 @@ namespace VALVAREX
 
                 File.Copy(bookmarkedPdfPath, existingPdfPath, true);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
 
             if (!string.IsNullOrEmpty(bookmarkedPdfPath) && File.Exists(bookmarkedPdfPath))
             {

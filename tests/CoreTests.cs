@@ -48,6 +48,11 @@ namespace VALVAREX.Tests
             Assert.True(VALVAREXClass.MergeMultiplePDFs(c + "|.", output, "", ""));
             Assert.Equal(new[] { "C1", "A1", "A2", "B1" }, PageTexts(output));
             Assert.False(File.Exists(Path.Combine(dir, "tmp-out.pdf")));
+
+            // with passwords the sources stay encrypted
+            Assert.True(VALVAREXClass.EncryptPDF(c, "owner", "user"));
+            Assert.True(VALVAREXClass.MergeMultiplePDFs(c + "|" + b, output, "user", "owner"));
+            Assert.ThrowsAny<Exception>(() => PageTexts(c));
         }
 
         [Fact]
@@ -135,12 +140,15 @@ namespace VALVAREX.Tests
         public void GetPDFFieldValues_PrintsEveryTextField()
         {
             string pdf = TestUtil.MakeForm(Path.Combine(dir, "form.pdf"));
+            string enc = TestUtil.MakeForm(Path.Combine(dir, "enc.pdf"));
+            Assert.True(VALVAREXClass.EncryptPDF(enc, "owner", "user"));
             var output = new StringWriter();
             TextWriter console = Console.Out;
             Console.SetOut(output);
             try
             {
                 VALVAREXClass.GetPDFFieldValues(pdf, null);
+                VALVAREXClass.GetPDFFieldValues(enc, "user");
             }
             finally
             {
@@ -148,7 +156,7 @@ namespace VALVAREX.Tests
             }
 
             var lines = output.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(new[] { "name: Muster", "ort: Berlin", "plz: 10115" }, lines.OrderBy(l => l));
+            Assert.Equal(new[] { "name: Muster", "name: Muster", "ort: Berlin", "ort: Berlin", "plz: 10115", "plz: 10115" }, lines.OrderBy(l => l));
         }
 
         [Fact]

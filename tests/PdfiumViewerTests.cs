@@ -94,6 +94,7 @@ namespace VALVAREX.Tests
                 string title = null;
                 Assert.True(TestUtil.Answer(() => pdf.LoadPDFDocument(bad), f => title = f.Text));
                 Assert.Equal("Datei ist defekt oder keine PDF-Datei", title);
+                Assert.Equal(0, pdf.GetPageCount());
 
                 pdf.LoadPDFDocument(plain);
                 pdf.LoadPDFDocument("");
@@ -208,8 +209,9 @@ namespace VALVAREX.Tests
             Assert.True(VALVAREXClass.PDF2Image(plain, Path.Combine(dir, "all"), "png"));
             Assert.True(VALVAREXClass.PDF2JPG(plain, Path.Combine(dir, "jpg"), 1));
             Assert.True(VALVAREXClass.PDF2PNG(plain, Path.Combine(dir, "png"), 2));
+            Assert.True(VALVAREXClass.PDF2JPG(plain, Path.Combine(dir, "every")));
 
-            Assert.Equal(new[] { "all0.png", "all1.png", "all2.png", "jpg1.jpg", "png2.png" },
+            Assert.Equal(new[] { "all0.png", "all1.png", "all2.png", "every0.jpg", "every1.jpg", "every2.jpg", "jpg1.jpg", "png2.png" },
                 Directory.GetFiles(dir, "*.*g").Select(Path.GetFileName).OrderBy(n => n));
             using (var image = new Bitmap(Path.Combine(dir, "all0.png")))
             {
