@@ -821,13 +821,13 @@ namespace VALVAREX
         private static bool AddMetaData(string pathPDFFileOut, string fileTemp)
         {
             // Read precombined PDF and add metadata
-            using (FileStream outputStream = new FileStream(fileTemp, FileMode.Open, FileAccess.Read))
+            using (FileStream inputStream = new FileStream(fileTemp, FileMode.Open, FileAccess.Read))
             {
-                using (FileStream inputStream = new FileStream(pathPDFFileOut, FileMode.Create, FileAccess.Write))
+                using (FileStream outputStream = new FileStream(pathPDFFileOut, FileMode.Create, FileAccess.Write))
                 {
                     // Read the PDF file
-                    PdfReader pdfReader = new PdfReader(outputStream);
-                    PdfStamper pdfStamper = new PdfStamper(pdfReader, inputStream);
+                    PdfReader pdfReader = new PdfReader(inputStream);
+                    PdfStamper pdfStamper = new PdfStamper(pdfReader, outputStream);
 
 
                     string createDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
