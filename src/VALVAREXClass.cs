@@ -598,14 +598,14 @@ namespace VALVAREX
                     }
 
                     var stdOrUbl = tokens[0];
-                    var invoiveData = "";
+                    var invoiceData = "";
                     for (var i = 1; i < tokens.Count(); i++)
                     {
                         var del = i > 1 ? "|" : "";
-                        invoiveData += del + tokens[i];
+                        invoiceData += del + tokens[i];
                     }
 
-                    if (invoiveData.Length == 0)
+                    if (invoiceData.Length == 0)
                     {
                         return false;
                     }
@@ -622,7 +622,7 @@ namespace VALVAREX
 
                     using (var httpClient = new HttpClient())
                     {
-                        var stringContent = new ByteArrayContent(Encoding.UTF8.GetBytes(invoiveData));
+                        var stringContent = new ByteArrayContent(Encoding.UTF8.GetBytes(invoiceData));
 
                         httpClient.DefaultRequestHeaders.Accept.Clear();
                         httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/pdf"));
@@ -989,7 +989,7 @@ namespace VALVAREX
 
         public static void FillPDFwithValues(string pdfSource, string pdfOutput, string FieldsValue, string password)
         {
-            Dictionary<string, string> myDict = new Dictionary<string, string>();
+            Dictionary<string, string> fieldValues = new Dictionary<string, string>();
 
             var fv = FieldsValue.Split(new[] { "m=" }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var it in fv)
@@ -998,9 +998,9 @@ namespace VALVAREX
                 var key = elem[0].Trim();
                 var val = elem[1].Trim();
 
-                if (!myDict.ContainsKey(key))
+                if (!fieldValues.ContainsKey(key))
                 {
-                    myDict.Add(key, val);
+                    fieldValues.Add(key, val);
                 }
                 else
                 {
@@ -1034,7 +1034,7 @@ namespace VALVAREX
 
             AcroFields fields = pdfStamper.AcroFields;
 
-            foreach (KeyValuePair<string, string> kvp in myDict)
+            foreach (KeyValuePair<string, string> kvp in fieldValues)
             {
                 fields.SetField(kvp.Key, kvp.Value);
             }
@@ -1785,13 +1785,13 @@ namespace VALVAREX
                 }
             }
 
-            var strge = sb.ToString().Replace("\r", "").Replace("\n", "\r\n").Trim();
-            if(string.IsNullOrEmpty(strge))
+            var pdfText = sb.ToString().Replace("\r", "").Replace("\n", "\r\n").Trim();
+            if(string.IsNullOrEmpty(pdfText))
             {
                 return "9";
             }
 
-            return strge;
+            return pdfText;
         }
     }
 }
