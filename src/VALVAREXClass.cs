@@ -270,7 +270,7 @@ namespace VALVAREX
 
             try
             {
-                using (Pdf pdfDocument = Pdf.Open(pathPDFFile, (UPDF.ParsingOptions)null))
+                using (Pdf pdfDocument = Pdf.Open(pathPDFFile))
                 {
                     if (pdfDocument.Advanced.TryGetEmbeddedFiles(out IReadOnlyList<Cont.EmbeddedFile> embeddedFiles) && embeddedFiles.Count > 0)
                     {
@@ -380,7 +380,7 @@ namespace VALVAREX
 
             try
             {
-                using (Pdf pdfDocument = Pdf.Open(pathPDFFile, (UPDF.ParsingOptions)null))
+                using (Pdf pdfDocument = Pdf.Open(pathPDFFile))
                 {
                     if (pdfDocument.Advanced.TryGetEmbeddedFiles(out IReadOnlyList<Cont.EmbeddedFile> embeddedFiles) && embeddedFiles.Count > 0)
                     {
@@ -505,7 +505,7 @@ namespace VALVAREX
             {
                 try
                 {
-                    using (Pdf pdfDocument = Pdf.Open(pathFile, (UPDF.ParsingOptions)null))
+                    using (Pdf pdfDocument = Pdf.Open(pathFile))
                     {
                         err = -100;
                         if (pdfDocument.Advanced.TryGetEmbeddedFiles(out IReadOnlyList<Cont.EmbeddedFile> embeddedFiles) && embeddedFiles.Count > 0)
@@ -963,7 +963,7 @@ namespace VALVAREX
             this.adobePDF.Enabled = true;
             this.adobePDF.Location = new System.Drawing.Point(0, 0);
             this.adobePDF.Name = "adobePDF";
-            this.adobePDF.OcxState = ((System.Windows.Forms.AxHost.State)(Resource.OcxState));
+            this.adobePDF.OcxState = Resource.OcxState;
             this.adobePDF.Size = new System.Drawing.Size(600, 397);
             this.adobePDF.TabIndex = 0;
             ((System.ComponentModel.ISupportInitialize)(this.adobePDF)).EndInit();
@@ -1061,7 +1061,7 @@ namespace VALVAREX
                 {
                     foreach (Cont.Page page in doc.GetPages())
                     {
-                        int newangle = ((int)page.Rotation.Value + rotationAngle) % 360;
+                        int newangle = (page.Rotation.Value + rotationAngle) % 360;
                         Cont.PageRotationDegrees newrotation = new Cont.PageRotationDegrees(newangle);
                         builder.AddPage(doc, page.Number).SetRotation(newrotation);
                     }
