@@ -311,7 +311,7 @@ namespace VALVAREX
 
         public static string ListAttachmentFiles(string pathPDFFile)
         {
-            return ListAttachmentFilesCP(pathPDFFile, 1201);
+            return ListAttachmentFilesCP(pathPDFFile, Encoding.BigEndianUnicode.CodePage);
         }
 
         public static bool DoDecrypt(string file, string OwnerPassword, string UserPassword)
@@ -353,7 +353,7 @@ namespace VALVAREX
 
         public static bool GetAttachmentContent(string pathPDFFile, string filename, StringBuilder result, ref IntPtr resLength)
         {
-            int codepage = 1201;
+            int codepage = Encoding.BigEndianUnicode.CodePage;
 
             if (result == null && resLength.ToInt32() < 0)
             {
@@ -541,8 +541,7 @@ namespace VALVAREX
                 try
                 {
                     err = -200;
-                    Encoding encoding = Encoding.GetEncoding(65001); // UTF-8
-                    string content = File.ReadAllText(pathFile, encoding);
+                    string content = File.ReadAllText(pathFile, Encoding.UTF8);
 
                     if (CheckXMLIsERechnung(ref resLength, content))
                     {
