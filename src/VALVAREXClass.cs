@@ -1125,10 +1125,7 @@ namespace VALVAREX
                     }
                     else if (chromiumPDF.Document != null)
                     {
-                        if (chromiumPDF.Document != null)
-                        {
-                            chromiumPDF.Document.Dispose();
-                        }
+                        chromiumPDF.Document.Dispose();
                         chromiumPDF.Document = null;
                     }
                 }
