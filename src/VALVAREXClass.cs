@@ -443,9 +443,6 @@ namespace VALVAREX
             {
                 errorHlp = -400;
                 XmlDocument xmlDocument = new XmlDocument();
-                XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDocument.NameTable);
-                nsmgr.AddNamespace("rsm", "urn:un:unece:uncefact:data:standard:CrossIndustryInvoice:100");
-                nsmgr.AddNamespace("ubl", "urn:oasis:names:specification:ubl:schema:xsd:Invoice-2");
 
                 errorHlp = -404;
                 xmlDocument.LoadXml(xml);
@@ -596,7 +593,6 @@ namespace VALVAREX
                         return false;
                     }
 
-                    var stdOrUbl = tokens[0];
                     var invoiceData = "";
                     for (var i = 1; i < tokens.Count(); i++)
                     {
